@@ -59,7 +59,7 @@ namespace URBloodIsFuel
         /// Replaces the vanilla charger tick rather than extending it, so the base charger logic
         /// does not run alongside this.
         /// </summary>
-        public override void Tick()
+        protected override void Tick()
         {
             // Runs only the ThingWithComps tick through a stored function pointer, which skips
             // Building_MechCharger's own Tick override while still ticking the comps.
@@ -199,7 +199,7 @@ namespace URBloodIsFuel
             base.DeSpawn(mode);
         }
 
-        public override void DrawAt(Vector3 drawLoc, bool flip = false)
+        protected override void DrawAt(Vector3 drawLoc, bool flip = false)
         {
             base.DrawAt(drawLoc, flip);
 

@@ -97,6 +97,11 @@ namespace URBloodIsFuel
         private static readonly unsafe delegate*<Building_WorkTableAutonomous, void> _WorktableAutonomousTick;
 
         private static readonly unsafe delegate*<ThingWithComps, void> _ThingWithCompsTick;
+
+        public static unsafe void WorktableAutonomousTick<T>(T thing) where T : Building_WorkTableAutonomous =>
+            _WorktableAutonomousTick(thing);
+
+        public static unsafe void ThingWithCompsTick<T>(T thing) where T : ThingWithComps => _ThingWithCompsTick(thing);
     }
 
     /// <summary>
