@@ -83,9 +83,7 @@ namespace Verse
         public Rot4(int rotInt) { this.rotInt = rotInt; }
         public int AsInt => rotInt;
         public static Rot4 North => new Rot4(0);
-        public static Rot4 East => new Rot4(1);
         public static Rot4 South => new Rot4(2);
-        public static Rot4 West => new Rot4(3);
     }
 
     public enum DestroyMode { Vanish }
