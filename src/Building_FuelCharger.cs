@@ -108,7 +108,7 @@ namespace URBloodIsFuel
 
                 // Dividing by 60000 makes fuelConsumptionRate the fuel burned per full day of
                 // attached charging; at a rate of 10, each tick burns 10 / 60000.
-                refuelable.ConsumeFuel(refuelable.Props.fuelConsumptionRate / 60000F);
+                refuelable.ConsumeFuel(refuelable.Props.fuelConsumptionRate / GenDate.TicksPerDay);
             }
             else if (sustainerCharging != null && (currentlyChargingMech == null || !Power.PowerOn))
             {
