@@ -152,11 +152,11 @@ namespace URBloodIsFuel
             {
                 if (activeBill != null && activeBill.State == FormingState.Forming)
                 {
-                    Power.PowerOutput = 0f - Power.Props.PowerConsumption;
+                    Power.PowerOutput = -Power.Props.PowerConsumption;
                 }
                 else
                 {
-                    Power.PowerOutput = 0f - Power.Props.idlePowerDraw;
+                    Power.PowerOutput = -Power.Props.idlePowerDraw;
                 }
             }
 
@@ -264,8 +264,8 @@ namespace URBloodIsFuel
 
             // The body graphic is only accepted if it fits within the building's maximum formed
             // draw size in both directions; otherwise the out value is cleared.
-            if (graphic != null && graphic.drawSize.x <= (float)def.building.maxFormedMechDrawSize.x &&
-                graphic.drawSize.y <= (float)def.building.maxFormedMechDrawSize.y)
+            if (graphic != null && graphic.drawSize.x <= def.building.maxFormedMechDrawSize.x &&
+                graphic.drawSize.y <= def.building.maxFormedMechDrawSize.y)
             {
                 return true;
             }

@@ -23,8 +23,7 @@ namespace URBloodIsFuel
         /// </summary>
         public static float GetChargePerDayUnmarked(Pawn mech)
         {
-            var c = mech.needs.energy.currentCharger;
-            if (c is Building_FuelCharger fuelCharger)
+            if (mech.needs.energy.currentCharger is Building_FuelCharger)
             {
                 // 500 divided by bandwidth, so a bandwidth-2 mech shows 250 per day.
                 return Building_FuelCharger.FuelChargePerDay / mech.GetStatValue(StatDefOf.BandwidthCost);
