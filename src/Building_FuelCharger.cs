@@ -204,14 +204,14 @@ namespace URBloodIsFuel
             base.DrawAt(drawLoc, flip);
 
             // Copies the bar settings, then swaps in the fuel level and the red/grey materials.
-            var fillablebarrequest = BarDrawData;
+            var barRequest = BarDrawData;
             // Lifted slightly on the y axis so the bar draws above the building sprite.
-            fillablebarrequest.center = DrawPos + Vector3.up * 0.1f;
-            fillablebarrequest.rotation = Rotation;
-            fillablebarrequest.fillPercent = refuelable.FuelPercentOfMax;
-            fillablebarrequest.filledMat = FuelBarFilledMat;
-            fillablebarrequest.unfilledMat = FuelBarUnfilledMat;
-            GenDraw.DrawFillableBar(fillablebarrequest);
+            barRequest.center = DrawPos + Vector3.up * 0.1f;
+            barRequest.rotation = Rotation;
+            barRequest.fillPercent = refuelable.FuelPercentOfMax;
+            barRequest.filledMat = FuelBarFilledMat;
+            barRequest.unfilledMat = FuelBarUnfilledMat;
+            GenDraw.DrawFillableBar(barRequest);
         }
 
 

@@ -109,7 +109,7 @@ namespace URBloodIsFuel
             if (activeBill != null)
             {
                 // Non-mech bills count as costing nothing, so fuel never blocks them.
-                bandwidthTracker = activeBill is Bill_Mech bill_Mech ? bill_Mech.BandwidthCost : 0;
+                bandwidthTracker = activeBill is Bill_Mech mechBill ? mechBill.BandwidthCost : 0;
                 // The bill only advances while powered, while the bound pawn allows it, and while
                 // there is enough fuel.
                 if (PoweredOn && BoundPawnStateAllowsForming && CanWork())
@@ -182,10 +182,10 @@ namespace URBloodIsFuel
         {
             // Remaining time is formingTicks divided by the work speed, rounded up; 1000 ticks at
             // speed 1.5 shows about 667 ticks.
-            if (activeBill is Bill_Mech bill_Mech && activeBill.State == FormingState.Forming)
+            if (activeBill is Bill_Mech mechBill && activeBill.State == FormingState.Forming)
             {
                 return string.Format("{0}: {1}", "GestatingInspect".Translate(),
-                    (Mathf.CeilToInt(bill_Mech.formingTicks / bill_Mech.WorkSpeedMultiplier))
+                    (Mathf.CeilToInt(mechBill.formingTicks / mechBill.WorkSpeedMultiplier))
                     .ToStringTicksToPeriod());
             }
 
@@ -218,13 +218,13 @@ namespace URBloodIsFuel
                 }
             }
 
-            var fillablebarrequest = BarDrawData;
-            fillablebarrequest.center = drawLoc;
-            fillablebarrequest.fillPercent = CurrentBillFormingPercent;
-            fillablebarrequest.filledMat = FormingCycleBarFilledMat;
-            fillablebarrequest.unfilledMat = FormingCycleUnfilledMat;
-            fillablebarrequest.rotation = Rotation;
-            GenDraw.DrawFillableBar(fillablebarrequest);
+            var barRequest = BarDrawData;
+            barRequest.center = drawLoc;
+            barRequest.fillPercent = CurrentBillFormingPercent;
+            barRequest.filledMat = FormingCycleBarFilledMat;
+            barRequest.unfilledMat = FormingCycleUnfilledMat;
+            barRequest.rotation = Rotation;
+            GenDraw.DrawFillableBar(barRequest);
             // Coloured graphics are built on first draw and then reused.
             if (topGraphic == null)
             {
@@ -238,10 +238,10 @@ namespace URBloodIsFuel
 
             // The cylinder sits below the top layer and the top sits at the laying-mech altitude,
             // which sets the order in which the two overlap the mech.
-            var loc = new Vector3(drawLoc.x, AltitudeLayer.BuildingBelowTop.AltitudeFor(), drawLoc.z);
-            cylinderGraphic.Draw(loc, Rotation, this);
-            var loc2 = new Vector3(drawLoc.x, AltitudeLayer.LayingMech.AltitudeFor(), drawLoc.z);
-            topGraphic.Draw(loc2, Rotation, this);
+            var cylinderPos = new Vector3(drawLoc.x, AltitudeLayer.BuildingBelowTop.AltitudeFor(), drawLoc.z);
+            cylinderGraphic.Draw(cylinderPos, Rotation, this);
+            var topPos = new Vector3(drawLoc.x, AltitudeLayer.LayingMech.AltitudeFor(), drawLoc.z);
+            topGraphic.Draw(topPos, Rotation, this);
         }
 
         /// <summary>
@@ -279,8 +279,8 @@ namespace URBloodIsFuel
             base.ExposeData();
             // After loading, a resurrection bill past gathering with no mech inside has nothing to
             // work on, so it is logged and reset.
-            if (Scribe.mode == LoadSaveMode.PostLoadInit && ActiveMechBill is Bill_ResurrectMech bill_ResurrectMech &&
-                bill_ResurrectMech.State != FormingState.Gathering && GestatingMech == null)
+            if (Scribe.mode == LoadSaveMode.PostLoadInit && ActiveMechBill is Bill_ResurrectMech resurrectBill &&
+                resurrectBill.State != FormingState.Gathering && GestatingMech == null)
             {
                 Log.Error(string.Format(
                     "Bill {0} with recipe {1} loaded with no mech to resurrect. Resetting bill.", ActiveBill,
